@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.IO;
+using System.Threading;
+using System.Text;
+using System.Management.Automation;
+using Microsoft.Win32;
+using Microsoft.WindowsAPICodePack.Shell;
+using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
+
+namespace s
+{
+    public class Program
+    {
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            // Walks the property object graph by reflection and maps each CanonicalName to the
+            // dotted path that reaches it, stopping once path s is already recorded, so repeat
+            // visits end early.
+            void GetAllFiles(object cw, Dictionary<string, string> uuu, string s)
+            {
+                foreach (PropertyInfo dc in cw.GetType().GetProperties())
+                {
+                    if (uuu.ContainsValue(s)) { break; }
+                    string dd = dc.Name;
+                    // Indexers, icon and value members are skipped: reading them needs arguments
+                    // or yields no path worth following.
+                    if (!new string[] { "Chars", "Item", "IconReference", "ValueType", "Value", "ValueAsObject" }.Contains(dd))
+                    {
+                        object de = cw.GetType().GetProperty(dd).GetValue(cw);
+                        if (dd == "CanonicalName")
+                        {
+                            // A description object sits one level below its property, so the last
+                            // 12 characters of the path are dropped to point back at the property
+                            // itself.
+                            if (cw is ShellPropertyDescription) { s = s.Remove(s.Length - 12); }
+                            uuu[String.Format("{0}", de)] = s; return;
+                        }
+                        if (de != null) { GetAllFiles(de, uuu, s + "." + dd); }
+                    }
+                }
+                return;
+            }
+            // Full control for the current user on the app folder and on p0 comes before anything
+            // is written there; SetAccessControl throws if the process may not change the ACL.
+            DirectorySecurity dirs = Directory.GetAccessControl(pp.rj);
+            dirs.AddAccessRule(new FileSystemAccessRule(new NTAccount(Environment.UserName), FileSystemRights.FullControl, AccessControlType.Allow));
+            Directory.SetAccessControl(pp.rj, dirs);
+            FileSecurity fs = File.GetAccessControl(pp.p0);
+            fs.AddAccessRule(new FileSystemAccessRule(new NTAccount(Environment.UserName), FileSystemRights.FullControl, AccessControlType.Allow));
+            File.SetAccessControl(pp.p0, fs);
+            RegistryKey csi = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\PowerShell\3\PowerShellEngine");
+            if (csi == null) 
+            { MessageBox.Show("need powershell5.1"); Environment.Exit(0);} else { var pwshV = csi.GetValue("PowerShellVersion");
+            // Only a version string starting with "5.1" passes; null or shorter than three
+            // characters also ends the program.
+            if (pwshV == null || String.Format("{0}",pwshV).Length<3 || String.Format("{0}",pwshV).Remove(3)!="5.1")
+            { MessageBox.Show("need powershell5.1"); Environment.Exit(0); }
+            }
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            if (System.IO.Directory.Exists(pp.rj+"lang"))
+            {
+                foreach (string f in System.IO.Directory.GetFiles(pp.rj+"lang","*.txt"))
+                {
+                    // Names with ‘ or ’ are refused because those characters are set as separators
+                    // in o5 and o6 at the end of Main.
+                    if (Path.GetFileName(f).Contains('‘') || f.Contains('’'))
+                    { MessageBox.Show("Below langtxt can't handle because its name contain characters ‘ or ’\r\n"+f); continue; }
+                    pp.lngfl.Add(Path.GetFileNameWithoutExtension(f));
+                }
+            }
+            if (pp.lngfl.Count() == 0)
+            { MessageBox.Show("There isn't langtxt file.propertyhell will terminate"); Environment.Exit(0); }
+            string[] f0 = null; string[] f1 = null;
+            // Line 9 of the settings file picks the language only when that language file exists;
+            // a missing file or short array is swallowed and o0 stays unset.
+            try { f0 = System.IO.File.ReadAllLines(pp.js, System.Text.Encoding.Unicode); if (System.IO.File.Exists(pp.rj+"lang\\"+f0[9]+".txt")) { pp.o0 = f0[9]; } }catch { }
+            // A file passed as the first argument is read after the defaults, so its choices win.
+            try { f1 = System.IO.File.ReadAllLines(args[0], System.Text.Encoding.Unicode); if (System.IO.File.Exists(pp.rj + "lang\\" + f1[9] + ".txt")) { pp.o0 = f1[9]; } } catch { }
+            int jj = 0;
+            if (pp.o0==null)
+            { _0 ww = new _0(); ww.ShowDialog(); if (ww.DialogResult != true) { Environment.Exit(0); } jj = 1; }
+            pp.hh = File.ReadAllLines(pp.rj + "lang\\" + pp.o0 + ".txt",System.Text.Encoding.UTF8);
+            foreach (string i in pp.hh)
+            {
+                if (i.Contains('\t'))
+                {
+                    string[] words = i.Split('\t');
+                    // Only the first two tab fields count, so duplicate keys in a language file
+                    // throw here.
+                    pp.x.Add(words[0], words[1]);
+                }
+            }
+            if (System.IO.File.Exists(pp.rj+"+\\items.tsv")){
+            ShellProperties.PropertySystem oppz = ShellFile.FromFilePath(pp.p0).Properties.System;
+            Dictionary<string, string> din = new Dictionary<string, string>();
+            GetAllFiles(oppz, din, "System");
+            List<string> ff = new List<string>(File.ReadAllLines(pp.rj + "+\\items.tsv", System.Text.Encoding.Unicode));
+            string sqw = null;
+            foreach (string fs0 in ff)
+            {
+                string[] fs1 = fs0.Split('\t');
+                // Each items.tsv line gets the reflected property path appended, producing
+                // item.tsv.
+                if (din.ContainsKey(fs1[0])){sqw += fs0 + din[fs1[0]] + "\r\n";}
+                else { sqw += fs0 + "\r\n"; }
+            }
+            try{File.WriteAllText(pp.rj + "+\\item.tsv", sqw, System.Text.Encoding.Unicode);}catch { }
+                if (pp.rj!= "C:\\Users\\1\\Desktop\\hel\\")
+                {
+                    File.Delete(pp.rj + "+\\PropertySystemView.cfg");
+                    File.Delete(pp.rj + "+\\PropertySystemView.exe");
+                    File.Delete(pp.rj + "+\\inst.js");
+                    File.Delete(pp.rj + "+\\inst.ps1");
+                    File.Delete(pp.rj + "+\\inst.bat");
+                    File.Delete(pp.rj + "+\\items.tsv");
+                    File.Delete(pp.rj + "+\\u.reg");
+                    File.Delete(pp.rj + "+\\uninst.reg");
+                    File.Delete(pp.rj + "+\\r.js");
+                }
+            }
+            if (!System.IO.File.Exists(pp.rj + @"+\item.tsv")) { MessageBox.Show(pp.x["016"]); Environment.Exit(0); }
+            string[] k = null;
+            // Retries until item.tsv can be read, showing a message on each failure.
+            while (k == null)
+            {
+                try { k = System.IO.File.ReadAllLines(pp.rj + @"+\item.tsv", System.Text.Encoding.Unicode); } catch { MessageBox.Show(pp.x["015"]); }
+            }
+            foreach (string i in k)
+            {
+                string[] words = i.Split('\t');
+                string hhg = words[1] != "" ? words[1] : words[0];
+                // Slot 1 is the display name, falling back to the key when column 1 is empty; each
+                // line needs at least seven tab fields.
+                pp.itlst.Add(words[0], new string[] { null, hhg, words[2], words[3], words[4], words[5], words[6] });
+            }
+            foreach (var kvp in pp.itlst)
+            {
+                // Only yes-flagged String or Strings properties with a non-empty short code become
+                // selectable; Author and Artist are left out.
+                if (new string[] { "String", "Strings" }.Contains(kvp.Value[2])
+                    && kvp.Value[4] != ""
+                    && kvp.Value[5] == "yes"
+                    && kvp.Key != "System.Author"
+                    && kvp.Key != "System.Music.Artist")
+                {
+                    pp.il1.Add(new string[] { kvp.Value[1], kvp.Value[4] });
+                    pp.il0.Add(kvp.Value[4], kvp.Key);
+                }
+            }
+            pp.il1.Add(new string[] { pp.x["208"], "x" });
+            pp.il0.Add("x", "");
+            pp.o1 = pp.il1[0][1];
+            // il1 must hold at least two entries, the fixed "x" entry included, before o1 and o2
+            // default to the first two codes.
+            pp.o2 = pp.il1[1][1];
+            pp.o3 = "False";
+            try
+            {
+                if (pp.il0.ContainsKey(f0[10])) { pp.o1 = f0[10]; }
+                if (pp.il0.ContainsKey(f0[11])) { pp.o2 = f0[11]; }
+                if (new string[] { "True", "False" }.Contains(f0[12])) { pp.o3 = f0[12]; }
+            }
+            catch { }
+            try
+            {
+                if (pp.il0.ContainsKey(f1[10])) { pp.o1 = f1[10]; }
+                if (pp.il0.ContainsKey(f1[11])) { pp.o2 = f1[11]; }
+                if (new string[] { "True", "False" }.Contains(f1[12])) { pp.o3 = f1[12]; }
+            }
+            catch { }
+            // Defaults are written when no settings file exists yet or f0jikkou is 1.
+            if (pp.f0jikkou == 1 || !System.IO.File.Exists(pp.js))
+            { System.IO.File.WriteAllText(pp.rj + "propertyhell.0ph", pp.save(new string[] { "", "tn?’‘te?’‘", "", "ky?’’’‘", "", "", "tn?’‘te?’‘", "", pp.o0, pp.o1, pp.o2, pp.o3 }), System.Text.Encoding.Unicode); }
+            pp.o5 = '‘';
+            pp.o6 = '’';
+            if (jj == 1) { MessageBox.Show(pp.x["014"]); Environment.Exit(0); }
+            new _1(f1).ShowDialog();
+        }
+    }
+}
