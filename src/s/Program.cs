@@ -49,12 +49,14 @@ namespace s
             }
             // Full control for the current user on the app folder and on p0 comes before anything
             // is written there; SetAccessControl throws if the process may not change the ACL.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
             DirectorySecurity dirs = Directory.GetAccessControl(pp.rj);
             dirs.AddAccessRule(new FileSystemAccessRule(new NTAccount(Environment.UserName), FileSystemRights.FullControl, AccessControlType.Allow));
             Directory.SetAccessControl(pp.rj, dirs);
             FileSecurity fs = File.GetAccessControl(pp.p0);
             fs.AddAccessRule(new FileSystemAccessRule(new NTAccount(Environment.UserName), FileSystemRights.FullControl, AccessControlType.Allow));
             File.SetAccessControl(pp.p0, fs);
+            }
             RegistryKey csi = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\PowerShell\3\PowerShellEngine");
             if (csi == null) 
             { MessageBox.Show("need powershell5.1"); Environment.Exit(0);} else { var pwshV = csi.GetValue("PowerShellVersion");
@@ -86,7 +88,7 @@ namespace s
             try { f1 = System.IO.File.ReadAllLines(args[0], System.Text.Encoding.Unicode); if (System.IO.File.Exists(pp.rj + "lang\\" + f1[9] + ".txt")) { pp.o0 = f1[9]; } } catch { }
             int jj = 0;
             if (pp.o0==null)
-            { _0 ww = new _0(); ww.ShowDialog(); if (ww.DialogResult != true) { Environment.Exit(0); } jj = 1; }
+            { _0 ww = new _0(); ww.ShowDialog(); if (ww.DialogResult != DialogResult.OK) { Environment.Exit(0); } jj = 1; }
             pp.hh = File.ReadAllLines(pp.rj + "lang\\" + pp.o0 + ".txt",System.Text.Encoding.UTF8);
             foreach (string i in pp.hh)
             {
