@@ -73,7 +73,7 @@ namespace s
                 {
                     // Names with ‘ or ’ are refused because those characters are set as separators
                     // in o5 and o6 at the end of Main.
-                    if (Path.GetFileName(f).Contains('‘') || f.Contains('’'))
+                    if (Path.GetFileName(f).Contains('‘') || Path.GetFileName(f).Contains('’'))
                     { MessageBox.Show("Below langtxt can't handle because its name contain characters ‘ or ’\r\n"+f); continue; }
                     pp.lngfl.Add(Path.GetFileNameWithoutExtension(f));
                 }
@@ -114,7 +114,7 @@ namespace s
                 if (din.ContainsKey(fs1[0])){sqw += fs0 + din[fs1[0]] + "\r\n";}
                 else { sqw += fs0 + "\r\n"; }
             }
-            try{File.WriteAllText(pp.rj + "+\\item.tsv", sqw, System.Text.Encoding.Unicode);}catch { }
+            try{File.WriteAllText(pp.rj + "+\\item.tsv", sqw, System.Text.Encoding.Unicode);
                 if (pp.rj!= "C:\\Users\\1\\Desktop\\hel\\")
                 {
                     File.Delete(pp.rj + "+\\PropertySystemView.cfg");
@@ -127,6 +127,7 @@ namespace s
                     File.Delete(pp.rj + "+\\uninst.reg");
                     File.Delete(pp.rj + "+\\r.js");
                 }
+            }catch { }
             }
             if (!System.IO.File.Exists(pp.rj + @"+\item.tsv")) { MessageBox.Show(pp.x["016"]); Environment.Exit(0); }
             string[] k = null;
