@@ -88,7 +88,7 @@ namespace s
             try { f1 = System.IO.File.ReadAllLines(args[0], System.Text.Encoding.Unicode); if (System.IO.File.Exists(pp.rj + "lang\\" + f1[9] + ".txt")) { pp.o0 = f1[9]; } } catch { }
             int jj = 0;
             if (pp.o0==null)
-            { _0 ww = new _0(); ww.ShowDialog(); if (ww.DialogResult != DialogResult.OK) { Environment.Exit(0); } jj = 1; }
+            { LanguageForm ww = new LanguageForm(); ww.ShowDialog(); if (ww.DialogResult != DialogResult.OK) { Environment.Exit(0); } jj = 1; }
             pp.hh = File.ReadAllLines(pp.rj + "lang\\" + pp.o0 + ".txt",System.Text.Encoding.UTF8);
             foreach (string i in pp.hh)
             {
@@ -185,7 +185,7 @@ namespace s
             pp.o5 = '‘';
             pp.o6 = '’';
             if (jj == 1) { MessageBox.Show(pp.x["014"]); Environment.Exit(0); }
-            new _1(f1).ShowDialog();
+            new MainForm(f1).ShowDialog();
         }
     }
 }

@@ -2,9 +2,9 @@ using System.Windows.Forms;
 
 namespace s
 {
-    public class _0 : Form
+    public class LanguageForm : Form
     {
-        public _0()
+        public LanguageForm()
         {
             ListBox l = new ListBox { Dock = DockStyle.Fill, DataSource = pp.lngfl };
             Button b = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };

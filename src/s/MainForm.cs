@@ -6,12 +6,12 @@ using Microsoft.WindowsAPICodePack.Shell;
 
 namespace s
 {
-    public class _1 : Form
+    public class MainForm : Form
     {
         ComboBox[] c = { null, new ComboBox(), new ComboBox() };
         DataGridView g = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false };
 
-        public _1(string[] f)
+        public MainForm(string[] f)
         {
             Button b = new Button { Text = pp.x["200"], AutoSize = true };
             FlowLayoutPanel t = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
