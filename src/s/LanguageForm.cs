@@ -6,9 +6,9 @@ namespace s
     {
         public LanguageForm()
         {
-            ListBox l = new ListBox { Dock = DockStyle.Fill, DataSource = pp.lngfl };
+            ListBox l = new ListBox { Dock = DockStyle.Fill, DataSource = App.langs };
             Button b = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-            b.Click += (s, e) => { pp.o0 = (string)l.SelectedItem; pp.f0jikkou = 1; };
+            b.Click += (s, e) => { App.lang = (string)l.SelectedItem; App.writeSettings = 1; };
             Text = "Language"; AcceptButton = b;
             Controls.Add(l); Controls.Add(b);
         }

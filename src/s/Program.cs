@@ -47,15 +47,16 @@ namespace s
                 }
                 return;
             }
-            // Full control for the current user on the app folder and on p0 comes before anything
-            // is written there; SetAccessControl throws if the process may not change the ACL.
+            // Full control for the current user on the app folder and on the program file comes
+            // before anything is written there; SetAccessControl throws if the process may not
+            // change the ACL.
             if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
-            DirectorySecurity dirs = Directory.GetAccessControl(pp.rj);
+            DirectorySecurity dirs = Directory.GetAccessControl(App.dir);
             dirs.AddAccessRule(new FileSystemAccessRule(new NTAccount(Environment.UserName), FileSystemRights.FullControl, AccessControlType.Allow));
-            Directory.SetAccessControl(pp.rj, dirs);
-            FileSecurity fs = File.GetAccessControl(pp.p0);
+            Directory.SetAccessControl(App.dir, dirs);
+            FileSecurity fs = File.GetAccessControl(App.exe);
             fs.AddAccessRule(new FileSystemAccessRule(new NTAccount(Environment.UserName), FileSystemRights.FullControl, AccessControlType.Allow));
-            File.SetAccessControl(pp.p0, fs);
+            File.SetAccessControl(App.exe, fs);
             }
             RegistryKey csi = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\PowerShell\3\PowerShellEngine");
             if (csi == null) 
@@ -67,44 +68,44 @@ namespace s
             }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            if (System.IO.Directory.Exists(pp.rj+"lang"))
+            if (System.IO.Directory.Exists(App.dir+"lang"))
             {
-                foreach (string f in System.IO.Directory.GetFiles(pp.rj+"lang","*.txt"))
+                foreach (string f in System.IO.Directory.GetFiles(App.dir+"lang","*.txt"))
                 {
                     // Names with ‘ or ’ are refused because those characters are set as separators
                     // in o5 and o6 at the end of Main.
                     if (Path.GetFileName(f).Contains('‘') || Path.GetFileName(f).Contains('’'))
                     { MessageBox.Show("Below langtxt can't handle because its name contain characters ‘ or ’\r\n"+f); continue; }
-                    pp.lngfl.Add(Path.GetFileNameWithoutExtension(f));
+                    App.langs.Add(Path.GetFileNameWithoutExtension(f));
                 }
             }
-            if (pp.lngfl.Count() == 0)
+            if (App.langs.Count() == 0)
             { MessageBox.Show("There isn't langtxt file.propertyhell will terminate"); Environment.Exit(0); }
             string[] f0 = null; string[] f1 = null;
             // Line 9 of the settings file picks the language only when that language file exists;
-            // a missing file or short array is swallowed and o0 stays unset.
-            try { f0 = System.IO.File.ReadAllLines(pp.js, System.Text.Encoding.Unicode); if (System.IO.File.Exists(pp.rj+"lang\\"+f0[9]+".txt")) { pp.o0 = f0[9]; } }catch { }
+            // a missing file or short array is swallowed and lang stays unset.
+            try { f0 = System.IO.File.ReadAllLines(App.settings, System.Text.Encoding.Unicode); if (System.IO.File.Exists(App.dir+"lang\\"+f0[9]+".txt")) { App.lang = f0[9]; } }catch { }
             // A file passed as the first argument is read after the defaults, so its choices win.
-            try { f1 = System.IO.File.ReadAllLines(args[0], System.Text.Encoding.Unicode); if (System.IO.File.Exists(pp.rj + "lang\\" + f1[9] + ".txt")) { pp.o0 = f1[9]; } } catch { }
+            try { f1 = System.IO.File.ReadAllLines(args[0], System.Text.Encoding.Unicode); if (System.IO.File.Exists(App.dir + "lang\\" + f1[9] + ".txt")) { App.lang = f1[9]; } } catch { }
             int jj = 0;
-            if (pp.o0==null)
+            if (App.lang==null)
             { LanguageForm ww = new LanguageForm(); ww.ShowDialog(); if (ww.DialogResult != DialogResult.OK) { Environment.Exit(0); } jj = 1; }
-            pp.hh = File.ReadAllLines(pp.rj + "lang\\" + pp.o0 + ".txt",System.Text.Encoding.UTF8);
-            foreach (string i in pp.hh)
+            App.langLines = File.ReadAllLines(App.dir + "lang\\" + App.lang + ".txt",System.Text.Encoding.UTF8);
+            foreach (string i in App.langLines)
             {
                 if (i.Contains('\t'))
                 {
                     string[] words = i.Split('\t');
                     // Only the first two tab fields count, so duplicate keys in a language file
                     // throw here.
-                    pp.x.Add(words[0], words[1]);
+                    App.text.Add(words[0], words[1]);
                 }
             }
-            if (System.IO.File.Exists(pp.rj+"+\\items.tsv")){
-            ShellProperties.PropertySystem oppz = ShellFile.FromFilePath(pp.p0).Properties.System;
+            if (System.IO.File.Exists(App.dir+"+\\items.tsv")){
+            ShellProperties.PropertySystem oppz = ShellFile.FromFilePath(App.exe).Properties.System;
             Dictionary<string, string> din = new Dictionary<string, string>();
             GetAllFiles(oppz, din, "System");
-            List<string> ff = new List<string>(File.ReadAllLines(pp.rj + "+\\items.tsv", System.Text.Encoding.Unicode));
+            List<string> ff = new List<string>(File.ReadAllLines(App.dir + "+\\items.tsv", System.Text.Encoding.Unicode));
             string sqw = null;
             foreach (string fs0 in ff)
             {
@@ -114,27 +115,27 @@ namespace s
                 if (din.ContainsKey(fs1[0])){sqw += fs0 + din[fs1[0]] + "\r\n";}
                 else { sqw += fs0 + "\r\n"; }
             }
-            try{File.WriteAllText(pp.rj + "+\\item.tsv", sqw, System.Text.Encoding.Unicode);
-                if (pp.rj!= "C:\\Users\\1\\Desktop\\hel\\")
+            try{File.WriteAllText(App.dir + "+\\item.tsv", sqw, System.Text.Encoding.Unicode);
+                if (App.dir!= "C:\\Users\\1\\Desktop\\hel\\")
                 {
-                    File.Delete(pp.rj + "+\\PropertySystemView.cfg");
-                    File.Delete(pp.rj + "+\\PropertySystemView.exe");
-                    File.Delete(pp.rj + "+\\inst.js");
-                    File.Delete(pp.rj + "+\\inst.ps1");
-                    File.Delete(pp.rj + "+\\inst.bat");
-                    File.Delete(pp.rj + "+\\items.tsv");
-                    File.Delete(pp.rj + "+\\u.reg");
-                    File.Delete(pp.rj + "+\\uninst.reg");
-                    File.Delete(pp.rj + "+\\r.js");
+                    File.Delete(App.dir + "+\\PropertySystemView.cfg");
+                    File.Delete(App.dir + "+\\PropertySystemView.exe");
+                    File.Delete(App.dir + "+\\inst.js");
+                    File.Delete(App.dir + "+\\inst.ps1");
+                    File.Delete(App.dir + "+\\inst.bat");
+                    File.Delete(App.dir + "+\\items.tsv");
+                    File.Delete(App.dir + "+\\u.reg");
+                    File.Delete(App.dir + "+\\uninst.reg");
+                    File.Delete(App.dir + "+\\r.js");
                 }
             }catch { }
             }
-            if (!System.IO.File.Exists(pp.rj + @"+\item.tsv")) { MessageBox.Show(pp.x["016"]); Environment.Exit(0); }
+            if (!System.IO.File.Exists(App.dir + @"+\item.tsv")) { MessageBox.Show(App.text["016"]); Environment.Exit(0); }
             string[] k = null;
             // Retries until item.tsv can be read, showing a message on each failure.
             while (k == null)
             {
-                try { k = System.IO.File.ReadAllLines(pp.rj + @"+\item.tsv", System.Text.Encoding.Unicode); } catch { MessageBox.Show(pp.x["015"]); }
+                try { k = System.IO.File.ReadAllLines(App.dir + @"+\item.tsv", System.Text.Encoding.Unicode); } catch { MessageBox.Show(App.text["015"]); }
             }
             foreach (string i in k)
             {
@@ -142,9 +143,9 @@ namespace s
                 string hhg = words[1] != "" ? words[1] : words[0];
                 // Slot 1 is the display name, falling back to the key when column 1 is empty; each
                 // line needs at least seven tab fields.
-                pp.itlst.Add(words[0], new string[] { null, hhg, words[2], words[3], words[4], words[5], words[6] });
+                App.items.Add(words[0], new string[] { null, hhg, words[2], words[3], words[4], words[5], words[6] });
             }
-            foreach (var kvp in pp.itlst)
+            foreach (var kvp in App.items)
             {
                 // Only yes-flagged String or Strings properties with a non-empty short code become
                 // selectable; Author and Artist are left out.
@@ -154,37 +155,37 @@ namespace s
                     && kvp.Key != "System.Author"
                     && kvp.Key != "System.Music.Artist")
                 {
-                    pp.il1.Add(new string[] { kvp.Value[1], kvp.Value[4] });
-                    pp.il0.Add(kvp.Value[4], kvp.Key);
+                    App.choices.Add(new string[] { kvp.Value[1], kvp.Value[4] });
+                    App.keys.Add(kvp.Value[4], kvp.Key);
                 }
             }
-            pp.il1.Add(new string[] { pp.x["208"], "x" });
-            pp.il0.Add("x", "");
-            pp.o1 = pp.il1[0][1];
-            // il1 must hold at least two entries, the fixed "x" entry included, before o1 and o2
+            App.choices.Add(new string[] { App.text["208"], "x" });
+            App.keys.Add("x", "");
+            App.code1 = App.choices[0][1];
+            // choices must hold at least two entries, the fixed "x" entry included, before code1 and code2
             // default to the first two codes.
-            pp.o2 = pp.il1[1][1];
-            pp.o3 = "False";
+            App.code2 = App.choices[1][1];
+            App.o3 = "False";
             try
             {
-                if (pp.il0.ContainsKey(f0[10])) { pp.o1 = f0[10]; }
-                if (pp.il0.ContainsKey(f0[11])) { pp.o2 = f0[11]; }
-                if (new string[] { "True", "False" }.Contains(f0[12])) { pp.o3 = f0[12]; }
+                if (App.keys.ContainsKey(f0[10])) { App.code1 = f0[10]; }
+                if (App.keys.ContainsKey(f0[11])) { App.code2 = f0[11]; }
+                if (new string[] { "True", "False" }.Contains(f0[12])) { App.o3 = f0[12]; }
             }
             catch { }
             try
             {
-                if (pp.il0.ContainsKey(f1[10])) { pp.o1 = f1[10]; }
-                if (pp.il0.ContainsKey(f1[11])) { pp.o2 = f1[11]; }
-                if (new string[] { "True", "False" }.Contains(f1[12])) { pp.o3 = f1[12]; }
+                if (App.keys.ContainsKey(f1[10])) { App.code1 = f1[10]; }
+                if (App.keys.ContainsKey(f1[11])) { App.code2 = f1[11]; }
+                if (new string[] { "True", "False" }.Contains(f1[12])) { App.o3 = f1[12]; }
             }
             catch { }
-            // Defaults are written when no settings file exists yet or f0jikkou is 1.
-            if (pp.f0jikkou == 1 || !System.IO.File.Exists(pp.js))
-            { System.IO.File.WriteAllText(pp.rj + "propertyhell.0ph", pp.save(new string[] { "", "tn?’‘te?’‘", "", "ky?’’’‘", "", "", "tn?’‘te?’‘", "", pp.o0, pp.o1, pp.o2, pp.o3 }), System.Text.Encoding.Unicode); }
-            pp.o5 = '‘';
-            pp.o6 = '’';
-            if (jj == 1) { MessageBox.Show(pp.x["014"]); Environment.Exit(0); }
+            // Defaults are written when no settings file exists yet or writeSettings is 1.
+            if (App.writeSettings == 1 || !System.IO.File.Exists(App.settings))
+            { System.IO.File.WriteAllText(App.dir + "propertyhell.0ph", App.save(new string[] { "", "tn?’‘te?’‘", "", "ky?’’’‘", "", "", "tn?’‘te?’‘", "", App.lang, App.code1, App.code2, App.o3 }), System.Text.Encoding.Unicode); }
+            App.o5 = '‘';
+            App.o6 = '’';
+            if (jj == 1) { MessageBox.Show(App.text["014"]); Environment.Exit(0); }
             new MainForm(f1).ShowDialog();
         }
     }
