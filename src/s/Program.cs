@@ -21,28 +21,28 @@ namespace s
         public static void Main(string[] args)
         {
             // Walks the property object graph by reflection and maps each CanonicalName to the
-            // dotted path that reaches it, stopping once path s is already recorded, so repeat
+            // dotted path that reaches it, stopping once the path is already recorded, so repeat
             // visits end early.
-            void GetAllFiles(object cw, Dictionary<string, string> uuu, string s)
+            void GetPaths(object o, Dictionary<string, string> map, string path)
             {
-                foreach (PropertyInfo dc in cw.GetType().GetProperties())
+                foreach (PropertyInfo p in o.GetType().GetProperties())
                 {
-                    if (uuu.ContainsValue(s)) { break; }
-                    string dd = dc.Name;
+                    if (map.ContainsValue(path)) { break; }
+                    string name = p.Name;
                     // Indexers, icon and value members are skipped: reading them needs arguments
                     // or yields no path worth following.
-                    if (!new string[] { "Chars", "Item", "IconReference", "ValueType", "Value", "ValueAsObject" }.Contains(dd))
+                    if (!new string[] { "Chars", "Item", "IconReference", "ValueType", "Value", "ValueAsObject" }.Contains(name))
                     {
-                        object de = cw.GetType().GetProperty(dd).GetValue(cw);
-                        if (dd == "CanonicalName")
+                        object value = o.GetType().GetProperty(name).GetValue(o);
+                        if (name == "CanonicalName")
                         {
                             // A description object sits one level below its property, so the last
                             // 12 characters of the path are dropped to point back at the property
                             // itself.
-                            if (cw is ShellPropertyDescription) { s = s.Remove(s.Length - 12); }
-                            uuu[String.Format("{0}", de)] = s; return;
+                            if (o is ShellPropertyDescription) { path = path.Remove(path.Length - 12); }
+                            map[String.Format("{0}", value)] = path; return;
                         }
-                        if (de != null) { GetAllFiles(de, uuu, s + "." + dd); }
+                        if (value != null) { GetPaths(value, map, path + "." + name); }
                     }
                 }
                 return;
@@ -58,9 +58,9 @@ namespace s
             fs.AddAccessRule(new FileSystemAccessRule(new NTAccount(Environment.UserName), FileSystemRights.FullControl, AccessControlType.Allow));
             File.SetAccessControl(App.exe, fs);
             }
-            RegistryKey csi = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\PowerShell\3\PowerShellEngine");
-            if (csi == null) 
-            { MessageBox.Show("need powershell5.1"); Environment.Exit(0);} else { var pwshV = csi.GetValue("PowerShellVersion");
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\PowerShell\3\PowerShellEngine");
+            if (key == null) 
+            { MessageBox.Show("need powershell5.1"); Environment.Exit(0);} else { var pwshV = key.GetValue("PowerShellVersion");
             // Only a version string starting with "5.1" passes; null or shorter than three
             // characters also ends the program.
             if (pwshV == null || String.Format("{0}",pwshV).Length<3 || String.Format("{0}",pwshV).Remove(3)!="5.1")
@@ -81,15 +81,15 @@ namespace s
             }
             if (App.langs.Count() == 0)
             { MessageBox.Show("There isn't langtxt file.propertyhell will terminate"); Environment.Exit(0); }
-            string[] f0 = null; string[] f1 = null;
+            string[] saved = null; string[] given = null;
             // Line 9 of the settings file picks the language only when that language file exists;
             // a missing file or short array is swallowed and lang stays unset.
-            try { f0 = System.IO.File.ReadAllLines(App.settings, System.Text.Encoding.Unicode); if (System.IO.File.Exists(App.dir+"lang\\"+f0[9]+".txt")) { App.lang = f0[9]; } }catch { }
+            try { saved = System.IO.File.ReadAllLines(App.settings, System.Text.Encoding.Unicode); if (System.IO.File.Exists(App.dir+"lang\\"+saved[9]+".txt")) { App.lang = saved[9]; } }catch { }
             // A file passed as the first argument is read after the defaults, so its choices win.
-            try { f1 = System.IO.File.ReadAllLines(args[0], System.Text.Encoding.Unicode); if (System.IO.File.Exists(App.dir + "lang\\" + f1[9] + ".txt")) { App.lang = f1[9]; } } catch { }
-            int jj = 0;
+            try { given = System.IO.File.ReadAllLines(args[0], System.Text.Encoding.Unicode); if (System.IO.File.Exists(App.dir + "lang\\" + given[9] + ".txt")) { App.lang = given[9]; } } catch { }
+            int asked = 0;
             if (App.lang==null)
-            { LanguageForm ww = new LanguageForm(); ww.ShowDialog(); if (ww.DialogResult != DialogResult.OK) { Environment.Exit(0); } jj = 1; }
+            { LanguageForm form = new LanguageForm(); form.ShowDialog(); if (form.DialogResult != DialogResult.OK) { Environment.Exit(0); } asked = 1; }
             App.langLines = File.ReadAllLines(App.dir + "lang\\" + App.lang + ".txt",System.Text.Encoding.UTF8);
             foreach (string i in App.langLines)
             {
@@ -102,20 +102,20 @@ namespace s
                 }
             }
             if (System.IO.File.Exists(App.dir+"+\\items.tsv")){
-            ShellProperties.PropertySystem oppz = ShellFile.FromFilePath(App.exe).Properties.System;
-            Dictionary<string, string> din = new Dictionary<string, string>();
-            GetAllFiles(oppz, din, "System");
-            List<string> ff = new List<string>(File.ReadAllLines(App.dir + "+\\items.tsv", System.Text.Encoding.Unicode));
-            string sqw = null;
-            foreach (string fs0 in ff)
+            ShellProperties.PropertySystem system = ShellFile.FromFilePath(App.exe).Properties.System;
+            Dictionary<string, string> paths = new Dictionary<string, string>();
+            GetPaths(system, paths, "System");
+            List<string> rows = new List<string>(File.ReadAllLines(App.dir + "+\\items.tsv", System.Text.Encoding.Unicode));
+            string tsv = null;
+            foreach (string line in rows)
             {
-                string[] fs1 = fs0.Split('\t');
+                string[] cols = line.Split('\t');
                 // Each items.tsv line gets the reflected property path appended, producing
                 // item.tsv.
-                if (din.ContainsKey(fs1[0])){sqw += fs0 + din[fs1[0]] + "\r\n";}
-                else { sqw += fs0 + "\r\n"; }
+                if (paths.ContainsKey(cols[0])){tsv += line + paths[cols[0]] + "\r\n";}
+                else { tsv += line + "\r\n"; }
             }
-            try{File.WriteAllText(App.dir + "+\\item.tsv", sqw, System.Text.Encoding.Unicode);
+            try{File.WriteAllText(App.dir + "+\\item.tsv", tsv, System.Text.Encoding.Unicode);
                 if (App.dir!= "C:\\Users\\1\\Desktop\\hel\\")
                 {
                     File.Delete(App.dir + "+\\PropertySystemView.cfg");
@@ -131,19 +131,19 @@ namespace s
             }catch { }
             }
             if (!System.IO.File.Exists(App.dir + @"+\item.tsv")) { MessageBox.Show(App.text["016"]); Environment.Exit(0); }
-            string[] k = null;
+            string[] lines = null;
             // Retries until item.tsv can be read, showing a message on each failure.
-            while (k == null)
+            while (lines == null)
             {
-                try { k = System.IO.File.ReadAllLines(App.dir + @"+\item.tsv", System.Text.Encoding.Unicode); } catch { MessageBox.Show(App.text["015"]); }
+                try { lines = System.IO.File.ReadAllLines(App.dir + @"+\item.tsv", System.Text.Encoding.Unicode); } catch { MessageBox.Show(App.text["015"]); }
             }
-            foreach (string i in k)
+            foreach (string i in lines)
             {
                 string[] words = i.Split('\t');
-                string hhg = words[1] != "" ? words[1] : words[0];
+                string name = words[1] != "" ? words[1] : words[0];
                 // Slot 1 is the display name, falling back to the key when column 1 is empty; each
                 // line needs at least seven tab fields.
-                App.items.Add(words[0], new string[] { null, hhg, words[2], words[3], words[4], words[5], words[6] });
+                App.items.Add(words[0], new string[] { null, name, words[2], words[3], words[4], words[5], words[6] });
             }
             foreach (var kvp in App.items)
             {
@@ -168,16 +168,16 @@ namespace s
             App.o3 = "False";
             try
             {
-                if (App.keys.ContainsKey(f0[10])) { App.code1 = f0[10]; }
-                if (App.keys.ContainsKey(f0[11])) { App.code2 = f0[11]; }
-                if (new string[] { "True", "False" }.Contains(f0[12])) { App.o3 = f0[12]; }
+                if (App.keys.ContainsKey(saved[10])) { App.code1 = saved[10]; }
+                if (App.keys.ContainsKey(saved[11])) { App.code2 = saved[11]; }
+                if (new string[] { "True", "False" }.Contains(saved[12])) { App.o3 = saved[12]; }
             }
             catch { }
             try
             {
-                if (App.keys.ContainsKey(f1[10])) { App.code1 = f1[10]; }
-                if (App.keys.ContainsKey(f1[11])) { App.code2 = f1[11]; }
-                if (new string[] { "True", "False" }.Contains(f1[12])) { App.o3 = f1[12]; }
+                if (App.keys.ContainsKey(given[10])) { App.code1 = given[10]; }
+                if (App.keys.ContainsKey(given[11])) { App.code2 = given[11]; }
+                if (new string[] { "True", "False" }.Contains(given[12])) { App.o3 = given[12]; }
             }
             catch { }
             // Defaults are written when no settings file exists yet or writeSettings is 1.
@@ -185,8 +185,8 @@ namespace s
             { System.IO.File.WriteAllText(App.dir + "propertyhell.0ph", App.save(new string[] { "", "tn?’‘te?’‘", "", "ky?’’’‘", "", "", "tn?’‘te?’‘", "", App.lang, App.code1, App.code2, App.o3 }), System.Text.Encoding.Unicode); }
             App.o5 = '‘';
             App.o6 = '’';
-            if (jj == 1) { MessageBox.Show(App.text["014"]); Environment.Exit(0); }
-            new MainForm(f1).ShowDialog();
+            if (asked == 1) { MessageBox.Show(App.text["014"]); Environment.Exit(0); }
+            new MainForm(given).ShowDialog();
         }
     }
 }
