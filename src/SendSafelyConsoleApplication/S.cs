@@ -6,27 +6,27 @@ namespace SendSafelyConsoleApplication
 {
     class ProgressCallback : SendSafely.ISendSafelyProgress
     {
-        private int k;
-        private int ii = 1;
+        private int zero;
+        private int one = 1;
         public void UpdateProgress(string prefix, double progress)
         {
             if (System.IO.File.Exists("stopss.txt"))
             {
-                k = ii / k;
+                zero = one / zero;
             }
             // Overwrites the progress file on every callback, so it holds only the latest rounded
             // value. For example, 42.6 is written as "43".
-            File.WriteAllText(Program.ssp(), Math.Round(progress).ToString());
+            File.WriteAllText(Program.ProgressPath(), Math.Round(progress).ToString());
           }
         }
 
     class Program
     {
-        static string ssp1 = string.Empty;
+        static string progressPath = string.Empty;
         private static void Main(string[] args)
         {
             
-            string apiversion = "API_KEY_PART_2";
+            string apiKeyPart2 = "API_KEY_PART_2";
             // Six arguments give an undisclosed package and a seventh names the single recipient.
             // Any other count exits without writing a result file.
             if ((args == null) || ((args.Length != 6) && (args.Length!=7)))
@@ -34,24 +34,24 @@ namespace SendSafelyConsoleApplication
                 return;
             }
             string linkurl = string.Empty;
-            string apiv = "xxAPI_KEY_PART_1";
+            string apiKeyPart1 = "xxAPI_KEY_PART_1";
             string host = args[0];
             var user_name = args[1];
-            string api_key = args[2];
+            string api_secret = args[2];
             string path_source = args[3];
             var saving_path = args[4];
             string recipient = string.Empty;string packageCreatedOk = string.Empty;
-            bool isfile = false;
+            bool hasRecipient = false;
             if (args.Length==7)
             {
-                isfile = true;
+                hasRecipient = true;
                 recipient = args[6];
             }
             // Kept in a static field so ProgressCallback can reach the progress file path through
-            // Program.ssp().
-            ssp1 = args[5];
+            // Program.ProgressPath().
+            progressPath = args[5];
             SendSafely.ClientAPI api = new SendSafely.ClientAPI();
-            api.InitialSetup(host, apiv.Substring(2)+apiversion, api_key);
+            api.InitialSetup(host, apiKeyPart1.Substring(2)+apiKeyPart2, api_secret);
             try
             {
                 api.VerifyCredentials();
@@ -59,12 +59,12 @@ namespace SendSafelyConsoleApplication
                 // Recorded right after creation so the catch block knows whether there is a
                 // package to delete. It stays empty if the credential check or creation fails.
                 packageCreatedOk = package_information.PackageId;
-                if (isfile)
+                if (hasRecipient)
                 {
                     api.AddRecipient(package_information.PackageId, recipient);
                 }
                 api.EncryptAndUploadFile(package_information.PackageId, package_information.KeyCode, path_source, new ProgressCallback());
-                if (isfile)
+                if (hasRecipient)
                 {
                     linkurl = api.FinalizePackage(package_information.PackageId, package_information.KeyCode);
                 }
@@ -99,6 +99,6 @@ namespace SendSafelyConsoleApplication
            }
 
         }
-        public static string ssp() { return ssp1; }
+        public static string ProgressPath() { return progressPath; }
     }
 }
