@@ -13,7 +13,7 @@ using Xunit;
 public class DesktopTests
 {
     readonly string d = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-    string Js => Path.Combine(d, "propertyhell.0ph");
+    string SettingsFile => Path.Combine(d, "propertyhell.0ph");
 
     public DesktopTests()
     {
@@ -79,7 +79,7 @@ public class DesktopTests
     public void FirstStartAsksLanguageAndWritesSettings()
     {
         Assert.Equal(0, Answer(Start()));
-        Assert.Equal(new[] { "English", "te", "su", "False" }, File.ReadAllLines(Js, Encoding.Unicode).Skip(9));
+        Assert.Equal(new[] { "English", "te", "su", "False" }, File.ReadAllLines(SettingsFile, Encoding.Unicode).Skip(9));
     }
 
     [Fact]
@@ -102,7 +102,7 @@ public class DesktopTests
         Settings("a.0ph", "English", "au", "ky", "True", "kept");
         var p = Start("\"" + d + "/a.0ph\"");
         Close(Wait("^propertyhell$"), p);
-        string[] s = File.ReadAllLines(Js, Encoding.Unicode);
+        string[] s = File.ReadAllLines(SettingsFile, Encoding.Unicode);
         Assert.Equal("kept", s[1]);
         Assert.Equal(new[] { "English", "te", "ky", "True" }, s.Skip(9));
     }
@@ -145,6 +145,6 @@ public class DesktopTests
         if (renamed == null) { File.Delete(Path.Combine(d, file)); } else { File.Move(Path.Combine(d, file), Path.Combine(d, renamed)); }
         Settings("a.0ph", "English", "te", "ky", "False");
         Assert.Equal(0, Answer(Start("\"" + d + "/a.0ph\"")));
-        Assert.False(File.Exists(Js));
+        Assert.False(File.Exists(SettingsFile));
     }
 }
